@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.IO;
+using DicomObjects;
+using DicomObjects.Internal;
+using DicomObjects.Events;
+using DicomObjects.Enums;
+using DicomObjects.DicomCodecs;
+
+namespace MyHTJ2KCodec
+{
+    /// <summary>
+    /// Encoder function for HTJ2K compression
+    /// </summary>
+    public class MyHTJ2KEncoder : DicomObjects.DicomCodecs.ICompressor
+    {
+        [DllImport("OpenJPHWrapper.dll", EntryPoint = "Create")]
+        public static extern IntPtr Create();
+
+        [DllImport("OpenJPHWrapper.dll", EntryPoint = "Compress")]
+        public static extern IntPtr Compress(IntPtr wrapper, byte[] inputData, IntPtr dataSize, string photometricInterpretation, IntPtr width, IntPtr height, IntPtr bitDepth, IntPtr isSigned, IntPtr planarConfig, string transferSyntax, IntPtr quality, out IntPtr compressedSize);
+
+        int ICompressor.MaximumBits { get { return 32; } } //HTJ2K supports up to 32-bit images
+
+        bool ICompressor.NeedsPlanarConfigTransform { get { return false; } }
+
+        public void Compress(CompressionArguments args)
+        {
+            IntPtr wrapper = Create();
+
+            int dataSize = 0;
+
+            if (args.SourceArray is byte[] byteArray)
+            {
+                dataSize = byteArray.Length;
+            }
+            else if (args.SourceArray is ushort[] ushortArray)
+            {
+                dataSize = ushortArray.Length * 2;
+            }
+            else if (args.SourceArray is int[] intArray)
+            {
+                dataSize = intArray.Length * 4;
+            }
+            else if (args.SourceArray is uint[] uintArray)
+            {
+                dataSize = uintArray.Length * 4;
+            }
+
+             
+            byte[] inputData = new byte[dataSize];
+            Buffer.BlockCopy(args.SourceArray, 0, inputData, 0, dataSize);
+
+            IntPtr compressedDataSize = new IntPtr(dataSize);
+            IntPtr width = new IntPtr(Convert.ToInt16(args.Image[Keyword.Columns].Value)); //(0028,0011)
+            IntPtr height = new IntPtr(Convert.ToInt16(args.Image[Keyword.Rows].Value)); // (0028,0010)
+            int q;
+            if (args.Quality==null)
+                q = 10;
+            else    
+                q = Convert.ToInt16(args.Quality);
+            IntPtr quality = new IntPtr(q);
+            IntPtr compressedSizePtr;
+
+            IntPtr resultPtr = Compress(wrapper, inputData, compressedDataSize, args.PhotometricInterpretation, width, height, (IntPtr)args.BitsAllocated, (IntPtr)(args.isSigned ? 1 : 0), (IntPtr)args.Planarconfig, args.OutputTransferSyntax, quality, out compressedSizePtr);
+
+            int compressedSize = compressedSizePtr.ToInt32();
+            byte[] compressedData = new byte[compressedSize];
+            Marshal.Copy(resultPtr, compressedData, 0, compressedSize);
+
+            using (MemoryStream ms = new MemoryStream(compressedData))
+                ms.CopyTo(args.DestinationStream); 
+        }
+
+        public void PrepareFunction(ModificationArguments ModificationArguments)
+        {
+        }
+
+        public object LockObject()
+        {
+            return this;
+        }
+
+        public object Quality(string TransferSyntax, Dictionary<string, object> qmap, DicomDataSet dataset)
+        {
+            if (qmap != null && qmap.TryGetValue(TransferSyntax, out var value))
+                return value;
+            return null;
+        }
+    }
+}
