@@ -11,13 +11,13 @@
 
 using namespace ojph;
 
-// Keeps the output of its last call, so that the pointer returned stays valid while it lives.
+// Holds the output of its last call while it lives.
 struct Wrapper
 {
     std::vector<uint8_t> output;
 };
 
-// Position, in samples, of component c of pixel (x, y): pixel by pixel, or plane by plane when planar.
+// Sample index of component c of pixel (x, y), plane by plane when planar.
 static size_t position(ui32 x, ui32 y, ui32 c, ui32 width, ui32 height, ui32 components, bool planar)
 {
     return planar ? ((size_t)c * height + y) * width + x : ((size_t)y * width + x) * components + c;
@@ -36,7 +36,7 @@ extern "C" const uint8_t* Compress(Wrapper* wrapper, const uint8_t* inputData, i
     bool grey = !strcmp(photometricInterpretation, "MONOCHROME1") || !strcmp(photometricInterpretation, "MONOCHROME2")
         || !strcmp(photometricInterpretation, "PALETTE COLOR");
     ui32 components = grey ? 1 : 3, bytes = bitDepth > 8 ? 2 : 1;
-    if (bitDepth < 1 || bitDepth > 16 || width < 1 || height < 1 || dataSize < width * height * components * bytes)
+    if (bitDepth > 16 || dataSize < width * height * components * bytes)
         return nullptr;
     try
     {

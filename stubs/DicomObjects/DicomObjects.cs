@@ -10,7 +10,7 @@ namespace DicomObjects
 {
     public class DicomAttribute
     {
-        public object Value { get; set; }
+        public object Value;
     }
 
     public class DicomDataSet
@@ -55,23 +55,23 @@ namespace DicomObjects.DicomCodecs
 
     public class CompressionArguments
     {
-        public Array SourceArray { get; set; }
-        public DicomDataSet Image { get; set; }
-        public object Quality { get; set; }
-        public string PhotometricInterpretation { get; set; }
-        public int BitsAllocated { get; set; }
-        public bool isSigned { get; set; }
-        public int Planarconfig { get; set; }
-        public string OutputTransferSyntax { get; set; }
-        public Stream DestinationStream { get; set; }
+        public Array SourceArray;
+        public DicomDataSet Image;
+        public object Quality;
+        public string PhotometricInterpretation;
+        public int BitsAllocated;
+        public bool isSigned;
+        public int Planarconfig;
+        public string OutputTransferSyntax;
+        public Stream DestinationStream;
     }
 
     public class DecompressionArguments
     {
-        public Stream SourceStream { get; set; }
-        public string PhotometricInterpretation { get; set; }
-        public int Planarconfig { get; set; }
-        public Array DestinationArray { get; set; }
+        public Stream SourceStream;
+        public string PhotometricInterpretation;
+        public int Planarconfig;
+        public Array DestinationArray;
     }
 
     public interface ICompressor

@@ -42,8 +42,7 @@ namespace MyHTJ2KCodec.Tests
             var source = new MemoryStream(codestream);
             factory.Decompressor(transferSyntax, source, image, 0).Decompress(new DecompressionArguments
             {
-                SourceStream = source, Planarconfig = planar, DestinationArray = pixels,
-                PhotometricInterpretation = (string)image[Keyword.PhotometricInterpretation].Value
+                SourceStream = source, Planarconfig = planar, DestinationArray = pixels
             });
             return pixels;
         }
