@@ -71,7 +71,8 @@ namespace MyHTJ2KCodec.Tests
             var image = Image(24, 16, "RGB");
             var pixels = Enumerable.Range(0, 24 * 16 * 3).Select(i => (byte)(i * 7 % 251)).ToArray();
             var codestream = Compress(LosslessRpcl, pixels, image, 8, 1);
-            Assert.Equal(pixels, Decompress<byte>(LosslessRpcl, codestream, image, pixels.Length, 1));
+            var interleaved = Enumerable.Range(0, pixels.Length).Select(i => pixels[i % 3 * 384 + i / 3]);
+            Assert.Equal(interleaved, Decompress<byte>(LosslessRpcl, codestream, image, pixels.Length));
             int cod = Enumerable.Range(0, codestream.Length - 1).First(i => codestream[i] == 0xFF && codestream[i + 1] == 0x52);
             Assert.Equal(2, codestream[cod + 5]); // progression order RPCL
         }
