@@ -1,4 +1,4 @@
-// Does the host's part, as DicomObjects would: hands the codec an image, writes the codestream, and decodes it again.
+// Does the host's part: hands the codec an image, writes the codestream, and decodes it again.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,11 +14,11 @@ string transferSyntax = args[1];
 var supported = factory.SupportedTransferSyntaxes(CodecOperation.Compression);
 if (!supported.Contains(transferSyntax))
 {
-    Console.WriteLine($"Transfer syntax {transferSyntax} is not supported; supported: {string.Join(", ", supported)}");
+    Console.WriteLine($"Supported: {string.Join(", ", supported)}");
     return 1;
 }
 
-// Binary PGM (P5) or PPM (P6): magic, width, height and largest value, then the samples, big-endian when 16-bit.
+// Binary PGM (P5) or PPM (P6), samples big-endian when 16-bit.
 byte[] file = File.ReadAllBytes(args[0]);
 int at = 0;
 string Field()
@@ -41,7 +41,6 @@ var dataSet = new DicomDataSet();
 dataSet[Keyword.Columns].Value = width;
 dataSet[Keyword.Rows].Value = height;
 string photometricInterpretation = samplesPerPixel == 3 ? "RGB" : "MONOCHROME2";
-dataSet[Keyword.PhotometricInterpretation].Value = photometricInterpretation;
 var compressor = factory.Compressor(transferSyntax);
 var qualities = new Dictionary<string, object>();
 if (args.Length > 3)
@@ -62,6 +61,5 @@ factory.Decompressor(transferSyntax, codestream, dataSet, 0).Decompress(new Deco
     SourceStream = codestream, PhotometricInterpretation = photometricInterpretation, DestinationArray = decoded
 });
 int difference = Enumerable.Range(0, count).Max(i => Math.Abs(Convert.ToInt32(pixels.GetValue(i)) - Convert.ToInt32(decoded.GetValue(i))));
-Console.WriteLine($"{width}x{height}, {samplesPerPixel} samples per pixel, {bits} bits, image {count * bits / 8} bytes, "
-    + $"codestream {codestream.Length} bytes, largest difference {difference}");
+Console.WriteLine($"image {count * bits / 8} bytes, codestream {codestream.Length} bytes, largest difference {difference}");
 return 0;

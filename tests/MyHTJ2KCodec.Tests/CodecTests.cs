@@ -5,7 +5,6 @@ using System.Linq;
 using DicomObjects;
 using DicomObjects.DicomCodecs;
 using DicomObjects.Enums;
-using MyHTJ2KCodec;
 using Xunit;
 
 namespace MyHTJ2KCodec.Tests
