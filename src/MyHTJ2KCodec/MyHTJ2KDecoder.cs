@@ -17,6 +17,9 @@ namespace MyHTJ2KCodec
         [DllImport("OpenJPHWrapper.dll", EntryPoint = "Decompress")]
         public static extern IntPtr Decompress(IntPtr wrapper, byte[] compressedData, IntPtr dataSize, string photometricInterpretation, IntPtr planarConfig, out IntPtr decompressedSize);
 
+        [DllImport("OpenJPHWrapper.dll", EntryPoint = "Destroy")]
+        public static extern void Destroy(IntPtr wrapper);
+
         public void Decompress(DecompressionArguments args)
         {
             IntPtr wrapper = Create();
@@ -34,12 +37,14 @@ namespace MyHTJ2KCodec
             IntPtr resultPtr = Decompress(wrapper, inputData, dataSize, photometricInterpretation, planarConfig, out decompressedSizePtr);
             if (resultPtr == IntPtr.Zero)
             {
+                Destroy(wrapper);
                 throw new Exception("Decompression failed: returned NULL pointer");
             }
 
             int decompressedSize = decompressedSizePtr.ToInt32();
             byte[] decompressedData = new byte[decompressedSize];
             Marshal.Copy(resultPtr, decompressedData, 0, decompressedSize);
+            Destroy(wrapper);
             Buffer.BlockCopy(decompressedData, 0, args.DestinationArray, 0, decompressedSize);
         }
 

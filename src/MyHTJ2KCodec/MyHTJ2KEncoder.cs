@@ -21,6 +21,9 @@ namespace MyHTJ2KCodec
         [DllImport("OpenJPHWrapper.dll", EntryPoint = "Compress")]
         public static extern IntPtr Compress(IntPtr wrapper, byte[] inputData, IntPtr dataSize, string photometricInterpretation, IntPtr width, IntPtr height, IntPtr bitDepth, IntPtr isSigned, IntPtr planarConfig, string transferSyntax, IntPtr quality, out IntPtr compressedSize);
 
+        [DllImport("OpenJPHWrapper.dll", EntryPoint = "Destroy")]
+        public static extern void Destroy(IntPtr wrapper);
+
         int ICompressor.MaximumBits { get { return 32; } } //HTJ2K supports up to 32-bit images
 
         bool ICompressor.NeedsPlanarConfigTransform { get { return false; } }
@@ -68,6 +71,7 @@ namespace MyHTJ2KCodec
             int compressedSize = compressedSizePtr.ToInt32();
             byte[] compressedData = new byte[compressedSize];
             Marshal.Copy(resultPtr, compressedData, 0, compressedSize);
+            Destroy(wrapper);
 
             using (MemoryStream ms = new MemoryStream(compressedData))
                 ms.CopyTo(args.DestinationStream); 

@@ -28,6 +28,11 @@ extern "C" void* Create()
     return new Wrapper();
 }
 
+extern "C" void Destroy(Wrapper* wrapper)
+{
+    delete wrapper;
+}
+
 extern "C" const uint8_t* Compress(Wrapper* wrapper, const uint8_t* inputData, intptr_t dataSize, const char* photometricInterpretation,
     intptr_t width, intptr_t height, intptr_t bitDepth, intptr_t isSigned, intptr_t planarConfig, const char* transferSyntax,
     intptr_t quality, intptr_t* compressedSize)
