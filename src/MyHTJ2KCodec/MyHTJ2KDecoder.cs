@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Collections.Generic;
 using DicomObjects;
 using DicomObjects.Internal;
 using DicomObjects.Enums;
@@ -9,7 +8,7 @@ using DicomObjects.DicomCodecs;
 
 namespace MyHTJ2KCodec
 {
-    internal class MyHTJ2KDecoder : DicomObjects.DicomCodecs.IDecompressor
+    internal class MyHTJ2KDecoder : IDecompressor
     {
         [DllImport("OpenJPHWrapper.dll", EntryPoint = "Create")]
         public static extern IntPtr Create();
@@ -48,7 +47,7 @@ namespace MyHTJ2KCodec
             Buffer.BlockCopy(decompressedData, 0, args.DestinationArray, 0, decompressedSize);
         }
 
-        public string DecompressedPhotometricInterpretation(DicomObjects.DicomDataSet parent)
+        public string DecompressedPhotometricInterpretation(DicomDataSet parent)
         {
             return parent[Keyword.PhotometricInterpretation].Value.ToString(); //(0028,0004)
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.IO;
 using DicomObjects;
-using DicomObjects.Internal;
 using DicomObjects.Events;
 using DicomObjects.Enums;
 using DicomObjects.DicomCodecs;
@@ -13,7 +12,7 @@ namespace MyHTJ2KCodec
     /// <summary>
     /// Encoder function for HTJ2K compression
     /// </summary>
-    public class MyHTJ2KEncoder : DicomObjects.DicomCodecs.ICompressor
+    public class MyHTJ2KEncoder : ICompressor
     {
         [DllImport("OpenJPHWrapper.dll", EntryPoint = "Create")]
         public static extern IntPtr Create();
