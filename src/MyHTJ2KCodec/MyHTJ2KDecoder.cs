@@ -29,11 +29,10 @@ namespace MyHTJ2KCodec
                 inputData = ms.ToArray();
             }
             IntPtr dataSize = new IntPtr(inputData.Length);
-            string photometricInterpretation = args.PhotometricInterpretation;
             IntPtr planarConfig = new IntPtr(args.Planarconfig);
             IntPtr decompressedSizePtr;
 
-            IntPtr resultPtr = Decompress(wrapper, inputData, dataSize, photometricInterpretation, planarConfig, out decompressedSizePtr);
+            IntPtr resultPtr = Decompress(wrapper, inputData, dataSize, args.PhotometricInterpretation, planarConfig, out decompressedSizePtr);
             if (resultPtr == IntPtr.Zero)
             {
                 Destroy(wrapper);

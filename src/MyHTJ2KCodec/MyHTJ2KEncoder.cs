@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.IO;
 using DicomObjects;
 using DicomObjects.Events;
 using DicomObjects.Enums;
@@ -54,7 +53,6 @@ namespace MyHTJ2KCodec
             byte[] inputData = new byte[dataSize];
             Buffer.BlockCopy(args.SourceArray, 0, inputData, 0, dataSize);
 
-            IntPtr compressedDataSize = new IntPtr(dataSize);
             IntPtr width = new IntPtr(Convert.ToInt16(args.Image[Keyword.Columns].Value)); //(0028,0011)
             IntPtr height = new IntPtr(Convert.ToInt16(args.Image[Keyword.Rows].Value)); // (0028,0010)
             int q;
@@ -65,15 +63,14 @@ namespace MyHTJ2KCodec
             IntPtr quality = new IntPtr(q);
             IntPtr compressedSizePtr;
 
-            IntPtr resultPtr = Compress(wrapper, inputData, compressedDataSize, args.PhotometricInterpretation, width, height, (IntPtr)args.BitsAllocated, (IntPtr)(args.isSigned ? 1 : 0), (IntPtr)args.Planarconfig, args.OutputTransferSyntax, quality, out compressedSizePtr);
+            IntPtr resultPtr = Compress(wrapper, inputData, dataSize, args.PhotometricInterpretation, width, height, args.BitsAllocated, args.isSigned ? 1 : 0, args.Planarconfig, args.OutputTransferSyntax, quality, out compressedSizePtr);
 
             int compressedSize = compressedSizePtr.ToInt32();
             byte[] compressedData = new byte[compressedSize];
             Marshal.Copy(resultPtr, compressedData, 0, compressedSize);
             Destroy(wrapper);
 
-            using (MemoryStream ms = new MemoryStream(compressedData))
-                ms.CopyTo(args.DestinationStream); 
+            args.DestinationStream.Write(compressedData, 0, compressedSize);
         }
 
         public void PrepareFunction(ModificationArguments ModificationArguments)
