@@ -21,7 +21,6 @@ namespace MyHTJ2KCodec
 
         public void Decompress(DecompressionArguments args)
         {
-            IntPtr wrapper = Create();
             byte[] inputData;
             using (MemoryStream ms = new MemoryStream())
             {
@@ -32,18 +31,24 @@ namespace MyHTJ2KCodec
             IntPtr planarConfig = new IntPtr(args.Planarconfig);
             IntPtr decompressedSizePtr;
 
-            IntPtr resultPtr = Decompress(wrapper, inputData, dataSize, args.PhotometricInterpretation, planarConfig, out decompressedSizePtr);
-            if (resultPtr == IntPtr.Zero)
+            IntPtr wrapper = Create();
+            try
+            {
+                IntPtr resultPtr = Decompress(wrapper, inputData, dataSize, args.PhotometricInterpretation, planarConfig, out decompressedSizePtr);
+                if (resultPtr == IntPtr.Zero)
+                {
+                    throw new Exception("Decompression failed: returned NULL pointer");
+                }
+
+                int decompressedSize = decompressedSizePtr.ToInt32();
+                byte[] decompressedData = new byte[decompressedSize];
+                Marshal.Copy(resultPtr, decompressedData, 0, decompressedSize);
+                Buffer.BlockCopy(decompressedData, 0, args.DestinationArray, 0, decompressedSize);
+            }
+            finally
             {
                 Destroy(wrapper);
-                throw new Exception("Decompression failed: returned NULL pointer");
             }
-
-            int decompressedSize = decompressedSizePtr.ToInt32();
-            byte[] decompressedData = new byte[decompressedSize];
-            Marshal.Copy(resultPtr, decompressedData, 0, decompressedSize);
-            Destroy(wrapper);
-            Buffer.BlockCopy(decompressedData, 0, args.DestinationArray, 0, decompressedSize);
         }
 
         public string DecompressedPhotometricInterpretation(DicomDataSet parent)

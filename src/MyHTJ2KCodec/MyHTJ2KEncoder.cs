@@ -28,8 +28,6 @@ namespace MyHTJ2KCodec
 
         public void Compress(CompressionArguments args)
         {
-            IntPtr wrapper = Create();
-
             int dataSize = 0;
 
             if (args.SourceArray is byte[] byteArray)
@@ -63,14 +61,21 @@ namespace MyHTJ2KCodec
             IntPtr quality = new IntPtr(q);
             IntPtr compressedSizePtr;
 
-            IntPtr resultPtr = Compress(wrapper, inputData, dataSize, args.PhotometricInterpretation, width, height, args.BitsAllocated, args.isSigned ? 1 : 0, args.Planarconfig, args.OutputTransferSyntax, quality, out compressedSizePtr);
+            IntPtr wrapper = Create();
+            try
+            {
+                IntPtr resultPtr = Compress(wrapper, inputData, dataSize, args.PhotometricInterpretation, width, height, args.BitsAllocated, args.isSigned ? 1 : 0, args.Planarconfig, args.OutputTransferSyntax, quality, out compressedSizePtr);
 
-            int compressedSize = compressedSizePtr.ToInt32();
-            byte[] compressedData = new byte[compressedSize];
-            Marshal.Copy(resultPtr, compressedData, 0, compressedSize);
-            Destroy(wrapper);
+                int compressedSize = compressedSizePtr.ToInt32();
+                byte[] compressedData = new byte[compressedSize];
+                Marshal.Copy(resultPtr, compressedData, 0, compressedSize);
 
-            args.DestinationStream.Write(compressedData, 0, compressedSize);
+                args.DestinationStream.Write(compressedData, 0, compressedSize);
+            }
+            finally
+            {
+                Destroy(wrapper);
+            }
         }
 
         public void PrepareFunction(ModificationArguments ModificationArguments)
